@@ -80,8 +80,8 @@ namespace SignatureListening
           {
 
             Logger.Instance.info("Program (Main):  Uri.Scheme= " + uri.Scheme);
-            // Query starts with '?', which Substring(1) drops; a link with no query gives an empty
-            // list and uuid stays null.
+            // Query starts with '?', which Substring(1) drops; a link with no query throws here,
+            // and the outer catch shows the message.
             string[] parameters = uri.Query.Substring(1).Split('&');
             foreach (string parameter in parameters)
             {
@@ -148,7 +148,7 @@ namespace SignatureListening
       {
         Logger.Instance.info("Program (openApp): " + app);
 
-        string sPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + app;
+        string sPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), app);
 
         // Starting a process based on the parameters we have given
         // First parameter: name of the executable

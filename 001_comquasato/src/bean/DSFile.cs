@@ -7,7 +7,7 @@ namespace com.quasato.bean
     {
         public int status { get; set; }
         public string path { get; set; } = string.Empty;
-        public string normetorPath { get; set; } = string.Empty;
+        public string okmPath { get; set; } = string.Empty;
         public bool sign { get; set; } = false;
     }
 }

@@ -6,7 +6,7 @@ using com.quasato.sdk4csharp.exception;
 using com.quasato.sdk4csharp.util;
 using com.quasato.signature;
 using com.quasato.util;
-using PriteVio.Properties;
+using OKMDigitalSignatureClient.Properties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -39,6 +39,10 @@ namespace com.quasato.logic
                 WorkerReportsProgress = true,
                 WorkerSupportsCancellation = true
             };
+            // The handlers are added once, with the worker, so each run does the batch once.
+            backgroundWorker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
+            backgroundWorker.ProgressChanged += new ProgressChangedEventHandler(backgroundWorker_ProgressChanged);
+            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
         }
 
         public Boolean isBusy()
@@ -121,13 +125,6 @@ namespace com.quasato.logic
                 alert.Canceled += new EventHandler<EventArgs>(buttonCancelWorker_Click);
                 alert.Show();
 
-                // The handlers are added on each call to sign, so from the second run on every
-                // handler fires once for each earlier call, and DoWork runs the batch more than
-                // once.
-                backgroundWorker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
-                backgroundWorker.ProgressChanged += new ProgressChangedEventHandler(backgroundWorker_ProgressChanged);
-                backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
-
                 backgroundWorker.RunWorkerAsync();
             }
         }
@@ -165,6 +162,8 @@ namespace com.quasato.logic
                         else
                         {
                             bool error = false;
+                            // Each file starts not cancelled: an abandoned preview skips only its own file.
+                            notCanceled = true;
                             String file = filePaths.ElementAt(0);
                             // The repository path is the chosen folder plus the local file name
                             // after the last backslash, e.g. "/root/docs" and "C:\\in\\a.pdf" give
@@ -202,7 +201,7 @@ namespace com.quasato.logic
                                     int page = f.selectedPage;
 
                                     // Any result other than OK is taken as the user abandoning
-                                    // this file: notCanceled stays false and the upload, table
+                                    // this file: notCanceled is false for it and the upload, table
                                     // update and progress report are all skipped.
                                     if (f.DialogResult == DialogResult.OK)
                                     {
@@ -210,9 +209,6 @@ namespace com.quasato.logic
                                     }
                                     else
                                     {
-                                        // notCanceled is never reset inside the loop, so once one
-                                        // preview is abandoned every later file is still signed
-                                        // but none is uploaded or reported.
                                         notCanceled = false;
                                     }
                                 });
@@ -241,10 +237,9 @@ namespace com.quasato.logic
                                         // checkin and createDocument take a FileStream;
                                         // File.Create truncates any earlier copy left behind.
                                         FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
-                                        // GetBuffer returns the whole internal array, which can be
-                                        // longer than the stream's Length, so the temp file may
-                                        // hold trailing zero bytes after the signed PDF.
-                                        tempFileStream.Write(m_DocumentOut.GetBuffer(), 0, m_DocumentOut.GetBuffer().Length);
+                                        // ToArray gives the signed PDF's bytes only, and works on the
+                                        // closed stream.
+                                        tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                         tempFileStream.Close();
 
                                         FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
@@ -283,7 +278,7 @@ namespace com.quasato.logic
                                             {
                                                 Program.okmWebservice.document.checkout(nodeUuid);
                                                 FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
-                                                tempFileStream.Write(m_DocumentOut.GetBuffer(), 0, m_DocumentOut.GetBuffer().Length);
+                                                tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                                 tempFileStream.Close();
 
                                                 FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
@@ -310,7 +305,7 @@ namespace com.quasato.logic
                                             // segment of destPath.
                                             string folderUuid = Program.okmWebservice.repository.getNodeUuid(dstPath);
                                             FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
-                                            tempFileStream.Write(m_DocumentOut.GetBuffer(), 0, m_DocumentOut.GetBuffer().Length);
+                                            tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                             tempFileStream.Close();
 
                                             FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
@@ -426,7 +421,7 @@ namespace com.quasato.logic
                                         string nodeUuid = Program.okmWebservice.repository.getNodeUuid(destPath);
                                         Program.okmWebservice.document.checkout(nodeUuid);
                                         FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
-                                        tempFileStream.Write(m_DocumentOut.GetBuffer(), 0, m_DocumentOut.GetBuffer().Length);
+                                        tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                         tempFileStream.Close();
 
                                         FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
@@ -462,7 +457,7 @@ namespace com.quasato.logic
                                             {
                                                 Program.okmWebservice.document.checkout(nodeUuid);
                                                 FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
-                                                tempFileStream.Write(m_DocumentOut.GetBuffer(), 0, m_DocumentOut.GetBuffer().Length);
+                                                tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                                 tempFileStream.Close();
 
                                                 FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
@@ -483,7 +478,7 @@ namespace com.quasato.logic
                                             BeanHelper beanHelper = new BeanHelper();
                                             string folderUuid = Program.okmWebservice.repository.getNodeUuid(dstPath);
                                             FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
-                                            tempFileStream.Write(m_DocumentOut.GetBuffer(), 0, m_DocumentOut.GetBuffer().Length);
+                                            tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                             tempFileStream.Close();
 
                                             FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
@@ -609,7 +604,7 @@ namespace com.quasato.logic
                                             string nodeUuid = Program.okmWebservice.repository.getNodeUuid(destPath);
                                             Program.okmWebservice.document.checkout(nodeUuid);
                                             FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
-                                            tempFileStream.Write(m_DocumentOut.GetBuffer(), 0, m_DocumentOut.GetBuffer().Length);
+                                            tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                             tempFileStream.Close();
 
                                             FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
@@ -642,7 +637,7 @@ namespace com.quasato.logic
                                                 {
                                                     Program.okmWebservice.document.checkout(nodeUuid);
                                                     FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
-                                                    tempFileStream.Write(m_DocumentOut.GetBuffer(), 0, m_DocumentOut.GetBuffer().Length);
+                                                    tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                                     tempFileStream.Close();
 
                                                     FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
@@ -664,7 +659,7 @@ namespace com.quasato.logic
                                                 BeanHelper beanHelper = new BeanHelper();
                                                 string folderUuid = Program.okmWebservice.repository.getNodeUuid(dstPath);
                                                 FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
-                                                tempFileStream.Write(m_DocumentOut.GetBuffer(), 0, m_DocumentOut.GetBuffer().Length);
+                                                tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                                 tempFileStream.Close();
 
                                                 FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);

@@ -8,6 +8,7 @@ using System.IO;
 using System.Windows.Forms;
 using com.quasato.bean;
 using com.quasato.sdk4csharp.bean;
+using com.quasato.sdk4csharp.util;
 using System.Linq;
 using OKMDigitalSignatureClient.Properties;
 namespace com.quasato.gui.form

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using Properties = PriteVio.Properties;
+using Properties = OKMDigitalSignatureClient.Properties;
 
 namespace com.quasato.gui.form {
 
@@ -441,7 +441,7 @@ namespace com.quasato.gui.form {
 						// in the PDF viewer.
 						fileResut = fileResut.Replace(Path.GetExtension(fileResut), ".pdf");
 						FileStream outStr = System.IO.File.Create(fileResut);
-						outStr.Write(datosFirmados.GetBuffer(), 0, datosFirmados.GetBuffer().Length);
+						outStr.Write(datosFirmados.ToArray(), 0, datosFirmados.ToArray().Length);
 						outStr.Close();
 						if (showPreview) {
 							System.Diagnostics.Process.Start(fileResut);
@@ -799,7 +799,7 @@ namespace com.quasato.gui.form {
             // 
             this.buttonHelp.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
             this.buttonHelp.BackColor = System.Drawing.Color.Transparent;
-            this.buttonHelp.BackgroundImage = global::PriteVio.Properties.Resources.help;
+            this.buttonHelp.BackgroundImage = global::OKMDigitalSignatureClient.Properties.Resources.help;
             this.buttonHelp.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Center;
             this.buttonHelp.Cursor = System.Windows.Forms.Cursors.Help;
             this.buttonHelp.Location = new System.Drawing.Point(473, 6);

@@ -1,0 +1,8 @@
+namespace com.quasato.util
+{
+    public interface ConfigurationHandler
+    {
+        void configurationButtonAccepted(ConfigBean configBean);
+        void configurationButtonCancelled();
+    }
+}
