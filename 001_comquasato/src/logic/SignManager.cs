@@ -166,9 +166,9 @@ namespace com.quasato.logic
                             notCanceled = true;
                             String file = filePaths.ElementAt(0);
                             // The repository path is the chosen folder plus the local file name
-                            // after the last backslash, e.g. "/root/docs" and "C:\\in\\a.pdf" give
+                            // after the last backslash or slash, e.g. "/root/docs" and "C:\\in\\a.pdf" give
                             // "/root/docs/a.pdf".
-                            String destPath = dstPath + "/" + file.Substring(file.LastIndexOf("\\") + 1);
+                            String destPath = dstPath + "/" + file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                             // pathError holds the latest destination so the outer catch can mark
                             // that row as failed when an unexpected exception ends the whole run.
                             pathError = destPath;
@@ -398,7 +398,7 @@ namespace com.quasato.logic
                                 }
                                 else
                                 {
-                                    destPath = dstPath + "/" + file.path.Substring(file.path.LastIndexOf("\\") + 1);
+                                    destPath = dstPath + "/" + file.path.Substring(file.path.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                                 }
 
                                 pathError = destPath;
@@ -556,7 +556,7 @@ namespace com.quasato.logic
                                 }
                                 else
                                 {
-                                    destPath = dstPath + "/" + file.path.Substring(file.path.LastIndexOf("\\") + 1);
+                                    destPath = dstPath + "/" + file.path.Substring(file.path.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                                 }
 
                                 pathError = destPath;
