@@ -20,7 +20,7 @@ namespace Tests
     sealed class ClientRun : IDisposable
     {
         public readonly string Home = TestSupport.NewFolder();
-        public readonly string Repo = TestSupport.NewFolder();
+        public string Repo = TestSupport.NewFolder();
         public readonly List<string> Messages = new List<string>();
         public readonly ConcurrentQueue<DialogResult> Answers = new ConcurrentQueue<DialogResult>();
         private readonly ConcurrentDictionary<string, ConcurrentQueue<Action<Form>>> actions = new ConcurrentDictionary<string, ConcurrentQueue<Action<Form>>>();
@@ -33,6 +33,7 @@ namespace Tests
 
         public ClientRun(string language = "en", string uuid = null, Action<ClientRun> prepare = null)
         {
+            if (prepare != null) prepare(this);
             File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "app.properties"), "okm.folder.path=" + Home + "\n");
             ConfigXML conf = new ConfigXML(QuasaTo, Program.OKM_VERSION);
             conf.setHost(Repo);
@@ -40,7 +41,6 @@ namespace Tests
             conf.setPassword("secret");
             conf.setOkmDigitalSignatureLanguage(language);
             conf.CreateConfigurationFile();
-            if (prepare != null) prepare(this);
             Program.mainForm = null;
             string[] args = uuid == null ? new string[0] : new[] { uuid };
             ui = new Thread(() => typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args }));
@@ -131,7 +131,16 @@ namespace Tests
                     else if (actions.TryGetValue(type, out queue) && queue.TryDequeue(out action))
                     {
                         seen.Add(form);
-                        form.BeginInvoke(new Action(() => action(form)));
+                        form.BeginInvoke(new Action(() => {
+                            try
+                            {
+                                action(form);
+                            }
+                            catch (Exception ex)
+                            {
+                                lock (Messages) Messages.Add(type + ": " + ex);
+                            }
+                        }));
                     }
                 }
                 seen.RemoveWhere(f => !f.Visible);
@@ -147,6 +156,7 @@ namespace Tests
         public void Dispose()
         {
             running = false;
+            lock (Messages) File.WriteAllLines(Path.Combine(Home, "messages.txt"), Messages);
             try
             {
                 if (ui.IsAlive) Program.mainForm.BeginInvoke(new Action(() => Application.Exit()));

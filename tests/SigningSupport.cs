@@ -38,7 +38,10 @@ namespace Tests
         {
             Directory.CreateDirectory(folder);
             string file = Path.Combine(folder, name);
-            PDFHelper.generateTestPDF(file);
+            // The generator leaves its file open until it is collected: copy what it wrote.
+            string made = Path.GetTempFileName();
+            PDFHelper.generateTestPDF(made);
+            File.Copy(made, file);
             return file;
         }
 
@@ -85,6 +88,18 @@ namespace Tests
         {
             return (string[])com.quasato.Program.mainForm.Invoke(new Func<string[]>(() =>
                 ClientRun.Field<DataGridView>(com.quasato.Program.mainForm, "dataGridView").Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).ToArray()));
+        }
+
+        public static bool IsComplete(string file)
+        {
+            try
+            {
+                return Read(File.ReadAllBytes(file)).Verifies;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         public static OKMWebservices Repository(ClientRun run)

@@ -56,5 +56,182 @@ namespace Tests
                 Assert.Equal(before, File.ReadAllBytes(stored));
             }
         }
+
+        [Fact]
+        public void UploadFailureMarksTheRowAsError()
+        {
+            SigningSupport.Settings(false, 0);
+            using (var run = NewRun())
+            {
+                string a = SigningSupport.SamplePdf(TestSupport.NewFolder(), "a.pdf");
+                run.When("CertificateSelectForm", SigningSupport.PickCertificate);
+                run.When("TreeForm", f => {
+                    SigningSupport.PickFolder(f, "/okm:root/signed", null);
+                    // The folder goes away on the server before the signed file reaches it.
+                    Directory.Delete(Path.Combine(run.Repo, "signed"));
+                    ClientRun.Field<Button>(f, "buttonAccept").PerformClick();
+                });
+                SigningSupport.Drop(a);
+                ClientRun.Wait(() => SigningSupport.Rows().Contains("Error /okm:root/signed/a.pdf"));
+                // A failed upload also deletes the local file.
+                Assert.False(File.Exists(a));
+            }
+        }
+
+        private static void Click(string form, string button)
+        {
+            Form f = ClientRun.Field<Form>(Program.mainForm, form);
+            Program.mainForm.BeginInvoke(new System.Action(() => ClientRun.Field<Button>(f, button).PerformClick()));
+        }
+
+        [Fact]
+        public void PreviewSignsTheShownFileThenAllAndClosingEmptiesTheQueue()
+        {
+            SigningSupport.Settings(true, 1);
+            using (var run = NewRun())
+            {
+                string local = TestSupport.NewFolder();
+                string[] files = { SigningSupport.SamplePdf(local, "a.pdf"), SigningSupport.SamplePdf(local, "b.pdf"), SigningSupport.SamplePdf(local, "c.pdf") };
+                SigningSupport.Drop(files);
+                ClientRun.Wait(() => SigningSupport.Rows().Length == 3 && run.OnUi(() => ClientRun.Field<Form>(Program.mainForm, "pdfPreviewForm").Visible));
+
+                run.When("CertificateSelectForm", SigningSupport.PickCertificate);
+                run.When("TreeForm", f => SigningSupport.PickFolder(f, "/okm:root/signed", "buttonAccept"));
+                Click("pdfPreviewForm", "buttonSing");
+                ClientRun.Wait(() => SigningSupport.Rows().Contains("Added " + files[0]));
+                Assert.False(File.Exists(Path.Combine(run.Repo, "signed", "b.pdf")));
+
+                // Apply to all, keeping the certificate and the folder.
+                run.Answers.Enqueue(DialogResult.No);
+                run.Answers.Enqueue(DialogResult.No);
+                run.OnUi(() => ClientRun.Field<CheckBox>(ClientRun.Field<Form>(Program.mainForm, "pdfPreviewForm"), "checkBoxApplyAll").Checked = true);
+                Click("pdfPreviewForm", "buttonSing");
+                ClientRun.Wait(() => SigningSupport.Rows().Count(r => r.StartsWith("Added ")) == 3);
+                foreach (string name in new[] { "a.pdf", "b.pdf", "c.pdf" })
+                {
+                    AssertSigned(Path.Combine(run.Repo, "signed", name), 2, 359, 36, 559, 116);
+                }
+
+                SigningSupport.Drop(SigningSupport.SamplePdf(local, "d.pdf"));
+                ClientRun.Wait(() => run.OnUi(() => Program.mainForm.fileQuequ.Count == 1 && ClientRun.Field<Form>(Program.mainForm, "pdfPreviewForm").Visible));
+                run.OnUi(() => ClientRun.Field<Form>(Program.mainForm, "pdfPreviewForm").Close());
+                ClientRun.Wait(() => SigningSupport.Rows().Length == 0);
+                Assert.Empty(run.OnUi(() => Program.mainForm.fileQuequ));
+                Assert.False(File.Exists(Path.Combine(run.Repo, "signed", "d.pdf")));
+            }
+        }
+
+        [Fact]
+        public void DynamicPagePlacesTheSignatureWhereTheUserPutsItAndCancelStoresNothing()
+        {
+            SigningSupport.Settings(false, 2);
+            using (var run = NewRun())
+            {
+                string local = TestSupport.NewFolder();
+                string a = SigningSupport.SamplePdf(local, "a.pdf");
+                string b = SigningSupport.SamplePdf(local, "b.pdf");
+                run.When("CertificateSelectForm", SigningSupport.PickCertificate);
+                run.When("TreeForm", f => SigningSupport.PickFolder(f, "/okm:root/signed", "buttonAccept"));
+                run.When("SignaturePreviewForm", f => ClientRun.Field<Button>(f, "buttonCancel").PerformClick());
+                run.When("SignaturePreviewForm", f => {
+                    ClientRun.Field<NumericUpDown>(f, "pageSelector").Value = 2;
+                    ClientRun.Field<Button>(f, "buttonAccept").PerformClick();
+                });
+                SigningSupport.Drop(a, b);
+                ClientRun.Wait(() => SigningSupport.Rows().Contains("Added /okm:root/signed/b.pdf"));
+                AssertSigned(Path.Combine(run.Repo, "signed", "b.pdf"), 2, 36, 36, 236, 116);
+                Assert.False(File.Exists(Path.Combine(run.Repo, "signed", "a.pdf")));
+            }
+        }
+
+        [Fact]
+        public void SearchSignsThePickedDocumentsAsNewVersions()
+        {
+            SigningSupport.Settings(false, 0);
+            using (var run = NewRun())
+            {
+                SigningSupport.SamplePdf(Path.Combine(run.Repo, "docs"), "one.pdf");
+                SigningSupport.SamplePdf(Path.Combine(run.Repo, "docs"), "two.pdf");
+                File.WriteAllText(Path.Combine(run.Repo, "docs", "readme.txt"), "text");
+                string uuid = SigningSupport.Repository(run).repository.getNodeUuid("/okm:root/docs/one.pdf");
+                run.When("ExplorerForm", f => {
+                    SigningSupport.PickFolder(f, "/okm:root/docs", null);
+                    ListView list = ClientRun.Field<ListView>(f, "listView");
+                    SigningSupport.Once(() => list.Items.Count > 0, () => {
+                        Assert.Equal(2, list.Items.Count);
+                        foreach (ListViewItem item in list.Items) item.Selected = true;
+                        ClientRun.Field<Button>(f, "buttonSelect").PerformClick();
+                    });
+                });
+                run.When("CertificateSelectForm", SigningSupport.PickCertificate);
+                run.Menu("mSearchMenuItem");
+                ClientRun.Wait(() => SigningSupport.Rows().Count(r => r.StartsWith("Updated /okm:root/docs/")) == 2);
+                AssertSigned(Path.Combine(run.Repo, "docs", "one.pdf"), 1, 359, 36, 559, 116);
+                AssertSigned(Path.Combine(run.Repo, "docs", "two.pdf"), 1, 359, 36, 559, 116);
+                Assert.Equal(uuid, SigningSupport.Repository(run).repository.getNodeUuid("/okm:root/docs/one.pdf"));
+                Assert.True(SigningSupport.Repository(run).property.isSigned(uuid));
+            }
+        }
+
+        [Fact]
+        public void StartedWithAUuidConvertsSignsAndChecksIn()
+        {
+            SigningSupport.Settings(false, 0);
+            string repo = TestSupport.NewFolder();
+            Directory.CreateDirectory(Path.Combine(repo, "docs"));
+            File.WriteAllText(Path.Combine(repo, "docs", "report.txt"), "Quarterly report");
+            File.WriteAllText(Path.Combine(repo, "docs", "sheet.ods"), "cannot be converted");
+            var sdk = new com.quasato.sdk4csharp.impl.OKMWebservices(repo, "user", "secret");
+            string text = sdk.repository.getNodeUuid("/okm:root/docs/report.txt");
+            string other = sdk.repository.getNodeUuid("/okm:root/docs/sheet.ods");
+            string pdf = Path.Combine(repo, "docs", "report.pdf");
+            foreach (bool again in new[] { false, true })
+            {
+                using (var run = new ClientRun("en", text, r => r.Repo = repo))
+                {
+                    run.When("CertificateSelectForm", SigningSupport.PickCertificate);
+                    ClientRun.Wait(() => SigningSupport.Rows().Contains("Updated /okm:root/docs/report.pdf"));
+                    Assert.Equal(again, run.SawMessage("The document /okm:root/docs/report.pdf already exists"));
+                    AssertSigned(pdf, 1, 359, 36, 559, 116);
+                }
+            }
+            using (var run = new ClientRun("en", other, r => r.Repo = repo))
+            {
+                ClientRun.Wait(() => run.SawMessage("The document cannot be converted to PDF."));
+            }
+        }
+
+        [Fact]
+        public void GeneratePdfSignsASampleWithTheWatermark()
+        {
+            using (var run = NewRun())
+            {
+                string image = Path.Combine(run.Home, "stamp.png");
+                using (var bitmap = new System.Drawing.Bitmap(60, 30))
+                {
+                    using (var g = System.Drawing.Graphics.FromImage(bitmap)) g.Clear(System.Drawing.Color.SteelBlue);
+                    bitmap.Save(image);
+                }
+                string[] before = Directory.GetFiles(Path.GetTempPath(), "*.pdf");
+                run.When("SignConfigurationForm", f => {
+                    ClientRun.Field<ComboBox>(f, "comboBoxPages").SelectedIndex = 1;
+                    ClientRun.Field<TextBox>(f, "textBoxExprX").Text = "100";
+                    ClientRun.Field<TextBox>(f, "textBoxExprY").Text = "200";
+                    ClientRun.Field<CheckBox>(f, "checkBoxAddWatermark").Checked = true;
+                    ClientRun.Field<TextBox>(f, "textBoxWatermarkPath").Text = image;
+                    ClientRun.Field<NumericUpDown>(f, "numericUpDownOpacity").Value = 0.5m;
+                    ClientRun.Field<NumericUpDown>(f, "numericUpDownScale").Value = 1m;
+                    ClientRun.Field<Button>(f, "buttonGeneratePDF").PerformClick();
+                });
+                run.When("CertificateSelectForm", SigningSupport.PickCertificate);
+                // No program opens PDFs here, so handing the file to the system fails after it is written.
+                run.When("ThreadExceptionDialog", f => f.Close());
+                run.Menu("mSignConfigurationMenuItem");
+                string made = null;
+                ClientRun.Wait(() => (made = Directory.GetFiles(Path.GetTempPath(), "*.pdf").Except(before).FirstOrDefault(SigningSupport.IsComplete)) != null);
+                AssertSigned(made, 2, 100, 200, 300, 280);
+                Assert.Contains("/Image", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(made)));
+            }
+        }
     }
 }

@@ -17,12 +17,20 @@ if ! certmgr -list -c My 2>/dev/null | grep -q "CN=Security Test Signer"; then
   rm -rf "$dir"
 fi
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" tests/bin/Tests.dll 2>&1 | tee /tmp/xunit.out
-summary=$(grep -E "Total: [0-9]+" /tmp/xunit.out | tail -1)
-total=$(echo "$summary" | sed -E 's/.*Total: ([0-9]+).*/\1/')
-failed=$(echo "$summary" | sed -E 's/.*Failed: ([0-9]+).*/\1/')
-errors=$(echo "$summary" | sed -E 's/.*Errors: ([0-9]+).*/\1/')
-skipped=$(echo "$summary" | sed -E 's/.*Skipped: ([0-9]+).*/\1/')
-if [ -z "$summary" ]; then total=0; failed=1; errors=0; skipped=0; fi
-echo "$((total - failed - errors - skipped)) passed, $((failed + errors)) failed"
-[ "$((failed + errors))" -eq 0 ] && [ "$total" -gt 0 ]
+# Each test that starts the client runs in a process of its own, as the client does.
+runs=("-class Tests.ListenerTests -class Tests.InstallerTests")
+for class in ClientTests SigningTests; do
+  for method in $(grep -oP 'public void \K\w+(?=\(\))' tests/$class.cs); do runs+=("-method Tests.$class.$method"); done
+done
+: > /tmp/xunit.out
+passed=0; failed=0
+for run in "${runs[@]}"; do
+  out=$(timeout 300 xvfb-run -a -s "-screen 0 1280x1024x24" mono --debug "$runner" tests/bin/Tests.dll $run 2>&1)
+  echo "$out" | tee -a /tmp/xunit.out
+  summary=$(echo "$out" | grep -oE "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+" | tr -dc '0-9 ' )
+  if [ -z "$summary" ]; then failed=$((failed + 1)); echo "no result from: $run"; continue; fi
+  read -r total errors fails skipped <<< "$summary"
+  passed=$((passed + total - errors - fails - skipped)); failed=$((failed + errors + fails))
+done
+echo "$passed passed, $failed failed"
+[ "$failed" -eq 0 ] && [ "$passed" -gt 0 ]

@@ -74,6 +74,9 @@ namespace com.quasato.gui.form {
         }
 
         private void buttonAccept_Click(object sender, EventArgs e) {
+            // A dialog ended by its result gives the other windows back, which a bare Hide does not
+            // do under Mono.
+            DialogResult = DialogResult.OK;
             if (!testSignMode) {
                 if (!using_Navigator_Tree) {
                     Program.signManager.setCertificate(getCertificateValues());
@@ -116,12 +119,15 @@ namespace com.quasato.gui.form {
         }
 
         private void CertificateSelectForm_FormClosed(object sender, FormClosedEventArgs e) {
-            // Closing the window counts as a cancel and clears the queue. The accept and cancel
-            // paths only hide the form, so this handler runs only on a real close.
-            executeCancel();
+            // Closing the window counts as a cancel and clears the queue. Accept ends a dialog with
+            // OK, which closes it too, and leaves the queue to the signing that it started.
+            if (DialogResult != DialogResult.OK) {
+                executeCancel();
+            }
         }
 
         private void executeCancel() {
+            DialogResult = DialogResult.Cancel;
             Program.mainForm.clearQueue();
             Hide();
         }

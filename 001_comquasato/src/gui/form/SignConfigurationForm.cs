@@ -169,6 +169,8 @@ namespace com.quasato.gui.form {
 		/// Close form
 		/// </summary>
 		private void buttonClose_Click(object sender, System.EventArgs e) {
+			// Ended by its result, so the main window is given back under Mono as well.
+			DialogResult = DialogResult.Cancel;
 			// The form is hidden, not closed, so this instance and its child forms keep their
 			// state and can be shown again.
 			this.Hide();
