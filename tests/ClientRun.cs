@@ -156,7 +156,6 @@ namespace Tests
         public void Dispose()
         {
             running = false;
-            lock (Messages) File.WriteAllLines(Path.Combine(Home, "messages.txt"), Messages);
             try
             {
                 if (ui.IsAlive) Program.mainForm.BeginInvoke(new Action(() => Application.Exit()));

@@ -16,14 +16,14 @@ namespace Tests
     {
         public const string Signer = "Security Test Signer";
 
-        public static void Settings(bool preview, int page, string exprX = "PAGE_WIDTH-SIGN_WIDTH-36", string exprY = "36")
+        public static void Settings(bool preview, int page)
         {
             var s = OKMDigitalSignatureClient.Properties.Settings.Default;
             s.show_preview = preview;
             s.show_signature = true;
             s.sign_page = page;
-            s.sign_expr_x = exprX;
-            s.sign_expr_y = exprY;
+            s.sign_expr_x = "PAGE_WIDTH-SIGN_WIDTH-36";
+            s.sign_expr_y = "36";
             s.sign_width = "200";
             s.sign_height = "80";
             s.watermark_enable = false;
