@@ -51,6 +51,7 @@ namespace Tests
                 });
                 run.Menu("mConfigurationMenuItem");
                 ClientRun.Wait(() => run.OnUi(() => MainText("mFileMenuItem")) == "Archivo");
+                Assert.Equal("Primera página", run.OnUi(() => Field<ComboBox>(Field<Form>(Program.mainForm, "signConfigurationForm"), "comboBoxPages").Items[0]));
 
                 Assert.Equal(run.Repo, shownHost);
                 Assert.Equal("user", shownUser);

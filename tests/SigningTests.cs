@@ -84,6 +84,14 @@ namespace Tests
             Program.mainForm.BeginInvoke(new System.Action(() => ClientRun.Field<Button>(f, button).PerformClick()));
         }
 
+        private static string[] Shown(ClientRun run)
+        {
+            return run.OnUi(() => {
+                Form f = ClientRun.Field<Form>(Program.mainForm, "pdfPreviewForm");
+                return new[] { "labelCountDocs", "labelDocumentName", "axAcroPDFView" }.Select(c => ClientRun.Field<Control>(f, c).Text).ToArray();
+            });
+        }
+
         [Fact]
         public void PreviewSignsTheShownFileThenAllAndClosingEmptiesTheQueue()
         {
@@ -91,15 +99,28 @@ namespace Tests
             using (var run = NewRun())
             {
                 string local = TestSupport.NewFolder();
-                string[] files = { SigningSupport.SamplePdf(local, "a.pdf"), SigningSupport.SamplePdf(local, "b.pdf"), SigningSupport.SamplePdf(local, "c.pdf") };
-                SigningSupport.Drop(files);
+                string a = SigningSupport.SamplePdf(local, "a.pdf");
+                SigningSupport.SamplePdf(Path.Combine(local, "more"), "b.pdf");
+                SigningSupport.SamplePdf(Path.Combine(local, "more"), "c.pdf");
+                File.WriteAllText(Path.Combine(local, "notes.txt"), "not a pdf");
+                SigningSupport.Drop(a, Path.Combine(local, "more"), Path.Combine(local, "notes.txt"));
                 ClientRun.Wait(() => SigningSupport.Rows().Length == 3 && run.OnUi(() => ClientRun.Field<Form>(Program.mainForm, "pdfPreviewForm").Visible));
+                Assert.Equal(new[] { "Document 1 of 3", "Document: a.pdf", a }, Shown(run));
 
                 run.When("CertificateSelectForm", SigningSupport.PickCertificate);
                 run.When("TreeForm", f => SigningSupport.PickFolder(f, "/okm:root/signed", "buttonAccept"));
                 Click("pdfPreviewForm", "buttonSing");
-                ClientRun.Wait(() => SigningSupport.Rows().Contains("Added " + files[0]));
-                Assert.False(File.Exists(Path.Combine(run.Repo, "signed", "b.pdf")));
+                ClientRun.Wait(() => SigningSupport.Rows().Contains("Added " + a));
+                ClientRun.Wait(() => Shown(run)[0] == "Document 1 of 2");
+                string next = run.OnUi(() => Program.mainForm.fileQuequ[0].path);
+                Assert.Equal(new[] { "Document 1 of 2", "Document: " + Path.GetFileName(next), next }, Shown(run));
+
+                // Sign again, keeping the certificate and the folder: the shown document is stored.
+                run.Answers.Enqueue(DialogResult.No);
+                run.Answers.Enqueue(DialogResult.No);
+                Click("pdfPreviewForm", "buttonSing");
+                ClientRun.Wait(() => SigningSupport.Rows().Contains("Added " + next));
+                Assert.Equal(2, SigningSupport.Rows().Count(r => r.StartsWith("Added ")));
 
                 // Apply to all, keeping the certificate and the folder.
                 run.Answers.Enqueue(DialogResult.No);
@@ -118,6 +139,14 @@ namespace Tests
                 ClientRun.Wait(() => SigningSupport.Rows().Length == 0);
                 Assert.Empty(run.OnUi(() => Program.mainForm.fileQuequ));
                 Assert.False(File.Exists(Path.Combine(run.Repo, "signed", "d.pdf")));
+
+                // Without preview again, a drop signs what it queues.
+                SigningSupport.Settings(false, 1);
+                run.Answers.Enqueue(DialogResult.No);
+                run.Answers.Enqueue(DialogResult.No);
+                SigningSupport.Drop(SigningSupport.SamplePdf(local, "e.pdf"));
+                ClientRun.Wait(() => SigningSupport.Rows().Contains("Added /okm:root/signed/e.pdf"));
+                Assert.Equal("Files in queue: 0", run.OnUi(() => ClientRun.Field<ToolStripItem>(Program.mainForm, "statusLabel").Text));
             }
         }
 
@@ -194,6 +223,17 @@ namespace Tests
                     Assert.Equal(again, run.SawMessage("The document /okm:root/docs/report.pdf already exists"));
                     AssertSigned(pdf, 1, 359, 36, 559, 116);
                 }
+            }
+            // No to a new version leaves both documents as they are.
+            byte[] before = File.ReadAllBytes(pdf);
+            using (var run = new ClientRun("en", text, r => r.Repo = repo))
+            {
+                run.When("CertificateSelectForm", SigningSupport.PickCertificate);
+                run.Answers.Enqueue(DialogResult.No);
+                ClientRun.Wait(() => run.SawMessage("The document /okm:root/docs/report.pdf already exists"));
+                System.Threading.Thread.Sleep(5000);
+                Assert.Empty(SigningSupport.Rows());
+                Assert.Equal(before, File.ReadAllBytes(pdf));
             }
             using (var run = new ClientRun("en", other, r => r.Repo = repo))
             {

@@ -732,12 +732,16 @@ namespace com.quasato.logic
 
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-          // The PDF preview is hidden only once the queue has been fully drained; after a cancel
-          // or an error it stays open.
+          // The PDF preview is hidden only once the queue has been fully drained; after a single
+          // sign, a cancel or an error it stays open on the queue's first document.
           if (Program.mainForm.fileQuequ.Count == 0)
             {
                 Program.mainForm.hidePDFPreviewForm();
                
+            }
+            else
+            {
+                Program.mainForm.loadPDFPreviewForm();
             }
             alert.Close();
         }

@@ -154,7 +154,7 @@ namespace com.quasato.gui.form
             this.labelHost.Name = "labelHost";
             this.labelHost.Text = "host";
 
-            this.textHost.Location = new Point(130, 12);
+            this.textHost.Location = new Point(180, 12);
             this.textHost.Name = "textHost";
             this.textHost.Size = new Size(280, 20);
             this.textHost.TabIndex = 0;
@@ -164,7 +164,7 @@ namespace com.quasato.gui.form
             this.labelUser.Name = "labelUser";
             this.labelUser.Text = "user";
 
-            this.textUser.Location = new Point(130, 38);
+            this.textUser.Location = new Point(180, 38);
             this.textUser.Name = "textUser";
             this.textUser.Size = new Size(280, 20);
             this.textUser.TabIndex = 1;
@@ -174,7 +174,7 @@ namespace com.quasato.gui.form
             this.labelPassword.Name = "labelPassword";
             this.labelPassword.Text = "password";
 
-            this.textPassword.Location = new Point(130, 64);
+            this.textPassword.Location = new Point(180, 64);
             this.textPassword.Name = "textPassword";
             this.textPassword.PasswordChar = '*';
             this.textPassword.Size = new Size(280, 20);
@@ -186,12 +186,12 @@ namespace com.quasato.gui.form
             this.labelLanguage.Text = "language";
 
             this.comboLanguage.DropDownStyle = ComboBoxStyle.DropDownList;
-            this.comboLanguage.Location = new Point(130, 90);
+            this.comboLanguage.Location = new Point(180, 90);
             this.comboLanguage.Name = "comboLanguage";
             this.comboLanguage.Size = new Size(150, 21);
             this.comboLanguage.TabIndex = 3;
 
-            this.buttonAccept.Location = new Point(254, 125);
+            this.buttonAccept.Location = new Point(304, 125);
             this.buttonAccept.Name = "buttonAccept";
             this.buttonAccept.Size = new Size(75, 23);
             this.buttonAccept.TabIndex = 4;
@@ -199,7 +199,7 @@ namespace com.quasato.gui.form
             this.buttonAccept.UseVisualStyleBackColor = true;
             this.buttonAccept.Click += new EventHandler(this.buttonAccept_Click);
 
-            this.buttonCancel.Location = new Point(335, 125);
+            this.buttonCancel.Location = new Point(385, 125);
             this.buttonCancel.Name = "buttonCancel";
             this.buttonCancel.Size = new Size(75, 23);
             this.buttonCancel.TabIndex = 5;
@@ -210,7 +210,7 @@ namespace com.quasato.gui.form
             this.AcceptButton = this.buttonAccept;
             this.AutoScaleDimensions = new SizeF(6F, 13F);
             this.AutoScaleMode = AutoScaleMode.Font;
-            this.ClientSize = new Size(422, 160);
+            this.ClientSize = new Size(472, 160);
             this.Controls.Add(this.labelHost);
             this.Controls.Add(this.textHost);
             this.Controls.Add(this.labelUser);

@@ -136,6 +136,9 @@ namespace com.quasato.gui.form
             pdfPreviewForm.reload(dictionary, Program.okmWebservice);
             signaturePreviewForm.reload(dictionary);
             langRefresh();
+            // Reloaded after langRefresh, which empties the page choices that this reload fills
+            // and selects again.
+            signConfigurationForm.reload(dictionary);
         }
 
         /// <summary>
@@ -178,8 +181,8 @@ namespace com.quasato.gui.form
         /// <summary>
         /// The show_preview setting, read at drop time, picks the mode. Without preview, PDFs go
         /// into filePaths and signing is driven from here through the certificate and destination
-        /// prompts. With preview, each dropped item also gets a DSFile in fileQuequ and a table
-        /// row, and the preview form takes over. Exceptions from either path, including folders
+        /// prompts. With preview, each PDF, also each one in a dropped folder, gets a DSFile in
+        /// fileQuequ and a table row, and the preview form takes over. Exceptions from either path, including folders
         /// that cannot be read, are logged and not rethrown.
         /// </summary>
         private void Form1_DragDrop(object sender, DragEventArgs e)
@@ -194,6 +197,10 @@ namespace com.quasato.gui.form
                     // certificate form gets true. signed() passes false for server documents,
                     // whose destination is set from their parent folder.
                     certificaseSelectForm.setUsingNavigatorTree(true);
+                    // A run without preview signs filePaths, also after the preview form has
+                    // signed in this session.
+                    certificaseSelectForm.testSignMode = false;
+                    Program.signManager.setPreviewMode(false);
                     // A drop while the sign manager is busy is refused whole, so nothing is added
                     // to filePaths during a run.
                     if (!Program.signManager.isBusy())
@@ -282,17 +289,17 @@ namespace com.quasato.gui.form
                     string[] droppedFiles = (string[])e.Data.GetData(DataFormats.FileDrop);
                     foreach (string file in droppedFiles)
                     {
-                        DSFile fileToSign = new DSFile();
-                        fileToSign.status = STATUS_ADDING;
-                        fileToSign.sign = false;
+                        // Each PDF, also each one found in a dropped folder, is its own queue
+                        // entry; the preview queue is fileQuequ alone, so filePaths is left to
+                        // the runs without preview.
+                        List<string> pdfFiles = new List<string>();
                         if (FileUtil.IsDirectorySimple(file))
                         {
                             Logger.Instance.debug("Looking for files into directory: " + file);
                             foreach (string insideFile in Directory.GetFiles(file, "*.pdf", SearchOption.AllDirectories))
                             {
                                 Logger.Instance.debug("Added file to queue: " + insideFile);
-                                filePaths.Add(insideFile);
-                                fileToSign.path = insideFile;
+                                pdfFiles.Add(insideFile);
                             }
                         }
                         else
@@ -300,17 +307,24 @@ namespace com.quasato.gui.form
                             if (file.ToLower().EndsWith(".pdf"))
                             {
                                 Logger.Instance.debug("Added file to queue: " + file);
-                                filePaths.Add(file);
-                                fileToSign.path = file;
+                                pdfFiles.Add(file);
                             }
                             else
                             {
                                 Logger.Instance.debug("Invalid file type: " + file);
                             }
                         }
-                        addFileToTable(file, STATUS_ADDING);
-                        fileQuequ.Add(fileToSign);
+                        foreach (string pdfFile in pdfFiles)
+                        {
+                            DSFile fileToSign = new DSFile();
+                            fileToSign.status = STATUS_ADDING;
+                            fileToSign.sign = false;
+                            fileToSign.path = pdfFile;
+                            addFileToTable(pdfFile, STATUS_ADDING);
+                            fileQuequ.Add(fileToSign);
+                        }
                     }
+                    setStatuLabel(fileQuequ.Count);
 
                     validateApplyAll();
 
@@ -601,6 +615,8 @@ namespace com.quasato.gui.form
                 if(filePaths.Count > 0)
                 {
                     certificaseSelectForm.setUsingNavigatorTree(false);
+                    certificaseSelectForm.testSignMode = false;
+                    Program.signManager.setPreviewMode(false);
                     if (!Program.signManager.isCertificate())
                     {
                         certificaseSelectForm.ShowDialog();
@@ -942,6 +958,11 @@ namespace com.quasato.gui.form
             pdfPreviewForm.Hide();
         }
 
+        public void loadPDFPreviewForm()
+        {
+            pdfPreviewForm.loadPdf();
+        }
+
         /// <summary>
         /// Clears filePaths, fileQuequ and every table row. clearQueue on its own leaves fileQuequ
         /// and the table untouched.
@@ -1044,6 +1065,11 @@ namespace com.quasato.gui.form
                                     FileStream fileStream = new FileStream(tempDest, FileMode.Open, FileAccess.Read);
                                     Program.okmWebservice.document.checkin(docUui, fileStream, "");
                                     fileStream.Dispose();
+                                }
+                                else
+                                {
+                                    // No leaves both documents as they are.
+                                    return;
                                 }
                             }
                             else

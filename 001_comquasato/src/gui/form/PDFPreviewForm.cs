@@ -264,11 +264,11 @@ namespace com.quasato.gui.form
                             }
                         }
                     }
-                    // The counter and the move to the next document run after every single-mode
-                    // attempt that does not return early, including when the sign manager was
-                    // busy.
+                    // The counter runs after every single-mode attempt that does not return early,
+                    // including when the sign manager was busy. The worker signs and removes the
+                    // queue's first entry, the one shown, and the form shows the new first entry
+                    // when the worker completes.
                     this.count++;
-                    this.next();
                 }
                 catch (Exception ex)
                 {
@@ -277,7 +277,9 @@ namespace com.quasato.gui.form
             }
 
             // The form hides once a batch sign has been started or the queue is empty, so in
-            // single mode it stays open on the next document until the last one is gone.
+            // single mode it stays open on the next document until the last one is gone. Either
+            // way the next view starts from the queue's first document.
+            this.index = 0;
             if (checkBoxApplyAll.Checked || Program.mainForm.fileQuequ.Count == 0)
             {
                 this.Hide();
@@ -332,6 +334,7 @@ namespace com.quasato.gui.form
                     // langRefresh prepare the same instance for the next use.
                     e.Cancel = true;
                     this.Hide();
+                    this.index = 0;
                     Program.mainForm.clearAll();
                 }
         }
