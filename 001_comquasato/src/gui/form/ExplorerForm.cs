@@ -87,8 +87,8 @@ namespace com.quasato.gui.form
             try
             {
                 Folder root = webservice.repository.getRootFolder();
-                TreeNode rootNode = createNode(root);
-                loadChildren(rootNode);
+                TreeNode rootNode = TreeForm.createNode(root);
+                TreeForm.loadChildren(webservice, rootNode);
                 treeView.Nodes.Add(rootNode);
                 rootNode.Expand();
                 firstTime = false;
@@ -101,25 +101,6 @@ namespace com.quasato.gui.form
             }
             // Shows the root folder's documents.
             treeView.SelectedNode = treeView.Nodes[0];
-        }
-
-        private TreeNode createNode(Folder folder)
-        {
-            TreeNode node = new TreeNode(PathUtils.getName(folder.path));
-            node.Tag = folder;
-            // Dummy child, so the node can be expanded before its children are read.
-            node.Nodes.Add(new TreeNode());
-            return node;
-        }
-
-        private void loadChildren(TreeNode node)
-        {
-            Folder folder = (Folder)node.Tag;
-            node.Nodes.Clear();
-            foreach (Folder child in webservice.folder.getFolderChildren(folder.uuid))
-            {
-                node.Nodes.Add(createNode(child));
-            }
         }
 
         private void loadDocuments(Folder folder)
@@ -151,7 +132,7 @@ namespace com.quasato.gui.form
             {
                 try
                 {
-                    loadChildren(e.Node);
+                    TreeForm.loadChildren(webservice, e.Node);
                 }
                 catch (Exception ex)
                 {

@@ -182,8 +182,8 @@ namespace com.quasato.gui.form
         /// The show_preview setting, read at drop time, picks the mode. Without preview, PDFs go
         /// into filePaths and signing is driven from here through the certificate and destination
         /// prompts. With preview, each PDF, also each one in a dropped folder, gets a DSFile in
-        /// fileQuequ and a table row, and the preview form takes over. Exceptions from either path, including folders
-        /// that cannot be read, are logged and not rethrown.
+        /// fileQuequ and a table row, and the preview form takes over. Exceptions from either
+        /// path, including folders that cannot be read, are logged and not rethrown.
         /// </summary>
         private void Form1_DragDrop(object sender, DragEventArgs e)
         {

@@ -70,7 +70,7 @@ namespace com.quasato.gui.form
             {
                 Folder root = webservice.repository.getRootFolder();
                 TreeNode rootNode = createNode(root);
-                loadChildren(rootNode);
+                loadChildren(webservice, rootNode);
                 treeView.Nodes.Add(rootNode);
                 rootNode.Expand();
                 firstTime = false;
@@ -82,7 +82,8 @@ namespace com.quasato.gui.form
             }
         }
 
-        private TreeNode createNode(Folder folder)
+        // Also builds the explorer's folder tree.
+        internal static TreeNode createNode(Folder folder)
         {
             TreeNode node = new TreeNode(PathUtils.getName(folder.path));
             node.Tag = folder;
@@ -91,7 +92,7 @@ namespace com.quasato.gui.form
             return node;
         }
 
-        private void loadChildren(TreeNode node)
+        internal static void loadChildren(OKMWebservices webservice, TreeNode node)
         {
             Folder folder = (Folder)node.Tag;
             node.Nodes.Clear();
@@ -107,7 +108,7 @@ namespace com.quasato.gui.form
             {
                 try
                 {
-                    loadChildren(e.Node);
+                    loadChildren(webservice, e.Node);
                 }
                 catch (Exception ex)
                 {
