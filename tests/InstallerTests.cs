@@ -42,7 +42,7 @@ namespace Tests
             {
                 Assert.Equal("URL:Signature Protocol", key.GetValue(""));
                 Assert.NotNull(key.GetValue("URL Protocol"));
-                Assert.Equal(@"C:\Program Files\Security\,1", key.OpenSubKey("DefaultIcon").GetValue(""));
+                Assert.Equal(@"C:\Program Files\Security\SignatureListening.exe,1", key.OpenSubKey("DefaultIcon").GetValue(""));
                 Assert.Equal("\"C:\\Program Files\\Security\\SignatureListening.exe\" \"%1\"", key.OpenSubKey(@"shell\open\command").GetValue(""));
             }
             Assert.True(new FileInfo(InstallerLog).Length > before);
@@ -57,12 +57,12 @@ namespace Tests
         }
 
         [Fact]
-        public void InstallWithoutTargetdirLogsTheError()
+        public void InstallWithoutTargetdirLogsTheErrorAndFails()
         {
             long before = LogLength();
-            NewInstaller(null).Install(new Hashtable());
+            Assert.Throws<System.Configuration.Install.InstallException>(() => NewInstaller(null).Install(new Hashtable()));
             Assert.Contains("Installer (Install)", LogSince(before));
-            Assert.Contains("Install Finished.", LogSince(before));
+            Assert.DoesNotContain("Install Finished.", LogSince(before));
         }
 
         [Fact]

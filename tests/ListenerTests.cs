@@ -28,7 +28,6 @@ namespace Tests
 
         [Theory]
         [InlineData("\"not a link\"")]
-        [InlineData("okmsign://sign")]
         public void BadLinkShowsTheErrorAndStartsNothing(string link)
         {
             string home;

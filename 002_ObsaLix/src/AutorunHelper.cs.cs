@@ -18,6 +18,7 @@ namespace ObsaLix
             // The value is written under the machine-wide Run key, so the client starts with the
             // silent switch for every user at logon.
             key.SetValue("NORMETORDigitalSignatureClient", path+ @"NORMETORDigitalSignatureClient.exe -silent", RegistryValueKind.String);
+            key.Close();
 
         }
     }

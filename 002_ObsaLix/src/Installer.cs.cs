@@ -22,13 +22,14 @@ namespace ObsaLix
             try
             {
                 // The targetdir parameter must be passed to the custom action; when it is missing,
-                // the resulting exception is only logged and the install still finishes.
+                // or the registration fails, the error is logged and the install fails.
                 RegisterKeyHelper.RegisterUriScheme(Context.Parameters["targetdir"].ToString(), "okmsign", "SignatureListening", "Signature Protocol");
 
             }
             catch (Exception ex)
             {
                 LogError("Installer (Install): ", ex.Message, ex);
+                throw new InstallException(ex.Message, ex);
             }
 
             LogHelper.Log("Install Finished.");

@@ -21,9 +21,8 @@ namespace ObsaLix
 
                 using (RegistryKey defaultIcon = key.CreateSubKey("DefaultIcon"))
                 {
-                    // The icon index 1 refers to the second icon resource in the file at this
-                    // path.
-                    defaultIcon.SetValue("", path+",1");
+                    // The icon index 1 refers to the second icon resource in the executable.
+                    defaultIcon.SetValue("", path + UriScheme + ".exe,1");
                 }
 
                 using (RegistryKey commandKey = key.CreateSubKey(@"shell\open\command"))
@@ -54,7 +53,7 @@ namespace ObsaLix
 
                 using (RegistryKey defaultIcon = key.CreateSubKey("DefaultIcon"))
                 {
-                    defaultIcon.SetValue("", path + ",1");
+                    defaultIcon.SetValue("", path + appName + ".exe,1");
                 }
 
                 using (RegistryKey commandKey = key.CreateSubKey(@"shell\open\command"))

@@ -80,9 +80,9 @@ namespace SignatureListening
           {
 
             Logger.Instance.info("Program (Main):  Uri.Scheme= " + uri.Scheme);
-            // Query starts with '?', which Substring(1) drops; a link with no query throws here,
-            // and the outer catch shows the message.
-            string[] parameters = uri.Query.Substring(1).Split('&');
+            // Query starts with '?', which TrimStart drops; a link with no query gives no uuid
+            // parameter and uuid stays null.
+            string[] parameters = uri.Query.TrimStart('?').Split('&');
             foreach (string parameter in parameters)
             {
               if (parameter.StartsWith("uuid="))
