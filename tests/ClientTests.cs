@@ -70,6 +70,8 @@ namespace Tests
                 Assert.False(Util.testConfiguration(Program.okmWebservice));
                 run.Menu("mSearchMenuItem");
                 ClientRun.Wait(() => run.SawMessage("Cannot connect to the server"));
+                // The explorer closes again, before the client is ended.
+                ClientRun.Wait(() => run.OnUi(() => Application.OpenForms.Count == 1));
             }
         }
 
@@ -107,6 +109,9 @@ namespace Tests
                 Assert.Equal(0.3f, Settings.Default.watermark_opacity, 3);
                 Assert.Equal(0.8f, Settings.Default.watermark_scale, 3);
 
+                // Hidden for long enough to be seen hidden, so that its next showing is acted on.
+                ClientRun.Wait(() => !run.OnUi(() => Field<Form>(Program.mainForm, "signConfigurationForm").Visible));
+                System.Threading.Thread.Sleep(500);
                 string[] shown = null;
                 run.When("SignConfigurationForm", f => {
                     shown = new[] { Field<TextBox>(f, "textBoxExprX").Text, Field<TextBox>(f, "textBoxWidthSign").Text, Field<ComboBox>(f, "comboBoxPages").Text, Field<NumericUpDown>(f, "numericUpDownOpacity").Value.ToString(System.Globalization.CultureInfo.InvariantCulture) };
@@ -125,6 +130,9 @@ namespace Tests
             {
                 Settings.Default.Reload();
                 string widthBefore = Settings.Default.sign_width;
+                // The saved watermark image has been moved away since: the form still opens.
+                Settings.Default.watermark_image = Path.Combine(run.Home, "missing.png");
+                Settings.Default.Save();
                 string[] errors = null;
                 run.When("SignConfigurationForm", f => {
                     FillSignatureForm(f, " ", "wide", Path.Combine(run.Home, "missing.png"));

@@ -8,11 +8,11 @@ namespace Tests
 {
     public class SigningTests
     {
-        private static ClientRun NewRun(string uuid = null)
+        private static ClientRun NewRun(string language = "en")
         {
             // The client keeps its downloads and temporary files in <documents>\QuasaTo.
             Directory.CreateDirectory(Path.Combine(TestSupport.Documents, "QuasaTo"));
-            return new ClientRun("en", uuid, r => Directory.CreateDirectory(Path.Combine(r.Repo, "signed")));
+            return new ClientRun(language, null, r => Directory.CreateDirectory(Path.Combine(r.Repo, "signed")));
         }
 
         private static void AssertSigned(string file, int page, params float[] rect)
@@ -73,8 +73,8 @@ namespace Tests
                 });
                 SigningSupport.Drop(a);
                 ClientRun.Wait(() => SigningSupport.Rows().Contains("Error /okm:root/signed/a.pdf"));
-                // A failed upload also deletes the local file.
-                Assert.False(File.Exists(a));
+                // The user's own file stays where it was.
+                Assert.True(File.Exists(a));
             }
         }
 
@@ -96,7 +96,7 @@ namespace Tests
         public void PreviewSignsTheShownFileThenAllAndClosingEmptiesTheQueue()
         {
             SigningSupport.Settings(true, 1);
-            using (var run = NewRun())
+            using (var run = NewRun("es"))
             {
                 string local = TestSupport.NewFolder();
                 string a = SigningSupport.SamplePdf(local, "a.pdf");
@@ -105,29 +105,29 @@ namespace Tests
                 File.WriteAllText(Path.Combine(local, "notes.txt"), "not a pdf");
                 SigningSupport.Drop(a, Path.Combine(local, "more"), Path.Combine(local, "notes.txt"));
                 ClientRun.Wait(() => SigningSupport.Rows().Length == 3 && run.OnUi(() => ClientRun.Field<Form>(Program.mainForm, "pdfPreviewForm").Visible));
-                Assert.Equal(new[] { "Document 1 of 3", "Document: a.pdf", a }, Shown(run));
+                Assert.Equal(new[] { "Documento 1 de 3", "Documento: a.pdf", a }, Shown(run));
 
                 run.When("CertificateSelectForm", SigningSupport.PickCertificate);
                 run.When("TreeForm", f => SigningSupport.PickFolder(f, "/okm:root/signed", "buttonAccept"));
                 Click("pdfPreviewForm", "buttonSing");
-                ClientRun.Wait(() => SigningSupport.Rows().Contains("Added " + a));
-                ClientRun.Wait(() => Shown(run)[0] == "Document 1 of 2");
+                ClientRun.Wait(() => SigningSupport.Rows().Contains("Añadido " + a));
+                ClientRun.Wait(() => Shown(run)[0] == "Documento 1 de 2");
                 string next = run.OnUi(() => Program.mainForm.fileQuequ[0].path);
-                Assert.Equal(new[] { "Document 1 of 2", "Document: " + Path.GetFileName(next), next }, Shown(run));
+                Assert.Equal(new[] { "Documento 1 de 2", "Documento: " + Path.GetFileName(next), next }, Shown(run));
 
                 // Sign again, keeping the certificate and the folder: the shown document is stored.
                 run.Answers.Enqueue(DialogResult.No);
                 run.Answers.Enqueue(DialogResult.No);
                 Click("pdfPreviewForm", "buttonSing");
-                ClientRun.Wait(() => SigningSupport.Rows().Contains("Added " + next));
-                Assert.Equal(2, SigningSupport.Rows().Count(r => r.StartsWith("Added ")));
+                ClientRun.Wait(() => SigningSupport.Rows().Contains("Añadido " + next));
+                Assert.Equal(2, SigningSupport.Rows().Count(r => r.StartsWith("Añadido ")));
 
                 // Apply to all, keeping the certificate and the folder.
                 run.Answers.Enqueue(DialogResult.No);
                 run.Answers.Enqueue(DialogResult.No);
                 run.OnUi(() => ClientRun.Field<CheckBox>(ClientRun.Field<Form>(Program.mainForm, "pdfPreviewForm"), "checkBoxApplyAll").Checked = true);
                 Click("pdfPreviewForm", "buttonSing");
-                ClientRun.Wait(() => SigningSupport.Rows().Count(r => r.StartsWith("Added ")) == 3);
+                ClientRun.Wait(() => SigningSupport.Rows().Count(r => r.StartsWith("Añadido ")) == 3);
                 foreach (string name in new[] { "a.pdf", "b.pdf", "c.pdf" })
                 {
                     AssertSigned(Path.Combine(run.Repo, "signed", name), 2, 359, 36, 559, 116);
@@ -140,13 +140,24 @@ namespace Tests
                 Assert.Empty(run.OnUi(() => Program.mainForm.fileQuequ));
                 Assert.False(File.Exists(Path.Combine(run.Repo, "signed", "d.pdf")));
 
+                // A page picked in a preview, while Apply to all is still checked: the batch signs at
+                // the configured place on the first page.
+                SigningSupport.Settings(true, 2);
+                run.Answers.Enqueue(DialogResult.No);
+                run.Answers.Enqueue(DialogResult.No);
+                SigningSupport.Drop(SigningSupport.SamplePdf(local, "f.pdf"));
+                ClientRun.Wait(() => run.OnUi(() => Program.mainForm.fileQuequ.Count == 1 && ClientRun.Field<Form>(Program.mainForm, "pdfPreviewForm").Visible));
+                Click("pdfPreviewForm", "buttonSing");
+                ClientRun.Wait(() => SigningSupport.Rows().Contains("Añadido " + Path.Combine(local, "f.pdf")));
+                AssertSigned(Path.Combine(run.Repo, "signed", "f.pdf"), 1, 359, 36, 559, 116);
+
                 // Without preview again, a drop signs what it queues.
                 SigningSupport.Settings(false, 1);
                 run.Answers.Enqueue(DialogResult.No);
                 run.Answers.Enqueue(DialogResult.No);
                 SigningSupport.Drop(SigningSupport.SamplePdf(local, "e.pdf"));
-                ClientRun.Wait(() => SigningSupport.Rows().Contains("Added /okm:root/signed/e.pdf"));
-                Assert.Equal("Files in queue: 0", run.OnUi(() => ClientRun.Field<ToolStripItem>(Program.mainForm, "statusLabel").Text));
+                ClientRun.Wait(() => SigningSupport.Rows().Contains("Añadido /okm:root/signed/e.pdf"));
+                Assert.Equal("Archivos en cola: 0", run.OnUi(() => ClientRun.Field<ToolStripItem>(Program.mainForm, "statusLabel").Text));
             }
         }
 
@@ -170,6 +181,18 @@ namespace Tests
                 ClientRun.Wait(() => SigningSupport.Rows().Contains("Added /okm:root/signed/b.pdf"));
                 AssertSigned(Path.Combine(run.Repo, "signed", "b.pdf"), 2, 36, 36, 236, 116);
                 Assert.False(File.Exists(Path.Combine(run.Repo, "signed", "a.pdf")));
+
+                // A watermark image moved away since it was configured fails that file, not the client.
+                var settings = OKMDigitalSignatureClient.Properties.Settings.Default;
+                settings.watermark_enable = true;
+                settings.watermark_image = Path.Combine(local, "moved.png");
+                settings.Save();
+                run.Answers.Enqueue(DialogResult.No);
+                run.Answers.Enqueue(DialogResult.No);
+                run.When("SignaturePreviewForm", f => ClientRun.Field<Button>(f, "buttonAccept").PerformClick());
+                SigningSupport.Drop(SigningSupport.SamplePdf(local, "c.pdf"));
+                ClientRun.Wait(() => SigningSupport.Rows().Contains("Error /okm:root/signed/c.pdf"));
+                Assert.True(run.OnUi(() => Program.mainForm.Visible));
             }
         }
 

@@ -1,4 +1,4 @@
-// Stands in for the part of iTextSharp 5's API that iTextSharp.LGPLv2.Core lacks: PdfName's upper-case constants (the package spells them AdobePpkms, AdbePkcs7Sha1, Contents).
+// Stands in for the part of iTextSharp 5's API that iTextSharp.LGPLv2.Core lacks: PdfName's upper-case constants (the package spells them AdobePpkms, AdbePkcs7Detached, Contents).
 namespace iTextSharp.text.pdf
 {
     /// <summary>Static extension properties (C# 14), so that PdfName.CONTENTS and the like resolve.</summary>
@@ -8,7 +8,7 @@ namespace iTextSharp.text.pdf
         {
             public static PdfName ADOBE_PPKMS => PdfName.AdobePpkms;
 
-            public static PdfName ADBE_PKCS7_SHA1 => PdfName.AdbePkcs7Sha1;
+            public static PdfName ADBE_PKCS7_DETACHED => PdfName.AdbePkcs7Detached;
 
             public static PdfName CONTENTS => PdfName.Contents;
         }

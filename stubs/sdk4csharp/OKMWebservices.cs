@@ -136,6 +136,20 @@ namespace com.quasato.sdk4csharp.impl
             });
         }
 
+        public void cancelCheckout(string uuid)
+        {
+            repo.run(index =>
+            {
+                NodeIndex.Entry entry = index.resolveDocument(uuid);
+                if (!entry.checkedOut)
+                {
+                    throw new OKMRestException("Document is not checked out: " + entry.path);
+                }
+                entry.checkedOut = false;
+                index.markChanged();
+            });
+        }
+
         public Document checkin(string uuid, Stream content, string comment)
         {
             byte[] bytes = readAll(content);

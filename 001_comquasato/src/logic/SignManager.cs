@@ -192,30 +192,44 @@ namespace com.quasato.logic
                                 // Forms dialogs need a single-threaded apartment and the worker
                                 // thread is MTA; Join blocks the worker until the user closes the
                                 // form, so files are handled strictly one at a time.
+                                Exception signError = null;
                                 Thread thread = new Thread(() => {
-                                    SignaturePreviewForm f = new SignaturePreviewForm(Program.dictionary);
-                                    f.show(file, Settings.Default.sign_width, Settings.Default.sign_height, (Settings.Default.watermark_enable ? Settings.Default.watermark_image : string.Empty));
-
-                                    float x = f.coordinateX;
-                                    float y = f.coordinateY;
-                                    int page = f.selectedPage;
-
-                                    // Any result other than OK is taken as the user abandoning
-                                    // this file: notCanceled is false for it and the upload, table
-                                    // update and progress report are all skipped.
-                                    if (f.DialogResult == DialogResult.OK)
+                                    try
                                     {
-                                        m_DocumentOut = SignPDF.signHashed(file, LogicalCertificateStore.getCertificateByNameAndSerialNumber(certificate), "QuasaTo Digital Signature Client", System.Globalization.CultureInfo.CurrentCulture.DisplayName, Settings.Default.show_signature, false, string.Empty, Settings.Default.sign_page, Settings.Default.sign_expr_x, Settings.Default.sign_expr_y, Settings.Default.sign_width, Settings.Default.sign_height, Settings.Default.watermark_enable, Settings.Default.watermark_image, Settings.Default.watermark_opacity, Settings.Default.watermark_scale, page, x, y);
+                                        SignaturePreviewForm f = new SignaturePreviewForm(Program.dictionary);
+                                        f.show(file, Settings.Default.sign_width, Settings.Default.sign_height, (Settings.Default.watermark_enable ? Settings.Default.watermark_image : string.Empty));
+
+                                        float x = f.coordinateX;
+                                        float y = f.coordinateY;
+                                        int page = f.selectedPage;
+
+                                        // Any result other than OK is taken as the user abandoning
+                                        // this file: notCanceled is false for it and the upload, table
+                                        // update and progress report are all skipped.
+                                        if (f.DialogResult == DialogResult.OK)
+                                        {
+                                            m_DocumentOut = SignPDF.signHashed(file, LogicalCertificateStore.getCertificateByNameAndSerialNumber(certificate), "QuasaTo Digital Signature Client", System.Globalization.CultureInfo.CurrentCulture.DisplayName, Settings.Default.show_signature, false, string.Empty, Settings.Default.sign_page, Settings.Default.sign_expr_x, Settings.Default.sign_expr_y, Settings.Default.sign_width, Settings.Default.sign_height, Settings.Default.watermark_enable, Settings.Default.watermark_image, Settings.Default.watermark_opacity, Settings.Default.watermark_scale, page, x, y);
+                                        }
+                                        else
+                                        {
+                                            notCanceled = false;
+                                        }
                                     }
-                                    else
+                                    catch (Exception ex)
                                     {
-                                        notCanceled = false;
+                                        signError = ex;
                                     }
                                 });
 
                                 thread.SetApartmentState(ApartmentState.STA);
                                 thread.Start();
                                 thread.Join();
+                                // A failure on the preview's thread ends the run as one on the worker's
+                                // thread does.
+                                if (signError != null)
+                                {
+                                    throw signError;
+                                }
                             }
                             else
                             {
@@ -224,6 +238,10 @@ namespace com.quasato.logic
 
                             if (notCanceled)
                             {
+                                // The upload's stream and checkout are kept here, so that a failed
+                                // upload closes the one and cancels the other.
+                                FileStream fileStreamAux = null;
+                                string checkedOutUuid = null;
                                 try
                                 {
                                     // When the main form is in PDF mode the document is assumed to
@@ -233,6 +251,7 @@ namespace com.quasato.logic
                                     {
                                         string nodeUuid = Program.okmWebservice.repository.getNodeUuid(destPath);
                                         Program.okmWebservice.document.checkout(nodeUuid);
+                                        checkedOutUuid = nodeUuid;
                                         // The signed bytes go through a fixed temp file because
                                         // checkin and createDocument take a FileStream;
                                         // File.Create truncates any earlier copy left behind.
@@ -242,8 +261,9 @@ namespace com.quasato.logic
                                         tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                         tempFileStream.Close();
 
-                                        FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
+                                        fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
                                         Program.okmWebservice.document.checkin(nodeUuid, fileStreamAux, "");
+                                        checkedOutUuid = null;
                                         Program.okmWebservice.property.setSigned(nodeUuid, true);
                                         Program.mainForm.addFileToTable(destPath, (int)Constants.docState.SIGNED_UPDATED);
                                         Logger.Instance.debug("Document " + file + " signed and updated to " + destPath);
@@ -277,12 +297,14 @@ namespace com.quasato.logic
                                             if (result == DialogResult.Yes)
                                             {
                                                 Program.okmWebservice.document.checkout(nodeUuid);
+                                                checkedOutUuid = nodeUuid;
                                                 FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
                                                 tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                                 tempFileStream.Close();
 
-                                                FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
+                                                fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
                                                 Program.okmWebservice.document.checkin(nodeUuid, fileStreamAux, "");
+                                                checkedOutUuid = null;
                                                 Program.okmWebservice.property.setSigned(nodeUuid, true);
                                                 Program.mainForm.addFileToTable(destPath, (int)Constants.docState.SIGNED_UPDATED);
                                                 Logger.Instance.debug("Document " + file + " signed and updated to " + destPath);
@@ -308,7 +330,7 @@ namespace com.quasato.logic
                                             tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                             tempFileStream.Close();
 
-                                            FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
+                                            fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
                                             Document doc = Program.okmWebservice.document.createDocument(folderUuid, PathUtils.getName(destPath), fileStreamAux);
                                             Program.okmWebservice.property.setSigned(doc.uuid, true);
                                             Program.mainForm.addFileToTable(destPath, (int)Constants.docState.SIGNED);
@@ -329,15 +351,22 @@ namespace com.quasato.logic
                                 {
                                     error = true;
                                     Logger.Instance.error("Error signing document from " + file + " to " + destPath, ex);
+                                    if (fileStreamAux != null)
+                                    {
+                                        fileStreamAux.Close();
+                                    }
+                                    if (checkedOutUuid != null)
+                                    {
+                                        Program.okmWebservice.document.cancelCheckout(checkedOutUuid);
+                                    }
                                     if (File.Exists(tempPath + "\\OKMTempFile"))
                                     {
                                         File.Delete(tempPath + "\\OKMTempFile");
                                     }
 
-                                    // On an upload failure the local source file is deleted too,
-                                    // so a failed file cannot simply be signed again from the same
-                                    // path.
-                                    if (File.Exists(file))
+                                    // On an upload failure a copy downloaded into the QuasaTo
+                                    // folder is deleted too; a file the user dropped stays.
+                                    if (File.Exists(file) && file.StartsWith(tempPath))
                                     {
                                         File.Delete(file);
                                     }
@@ -414,18 +443,24 @@ namespace com.quasato.logic
                                 // settings.
                                 MemoryStream m_DocumentOut = SignPDF.signHashed(file.path, LogicalCertificateStore.getCertificateByNameAndSerialNumber(certificate), "QuasaTo Digital Signature Client", System.Globalization.CultureInfo.CurrentCulture.DisplayName, Settings.Default.show_signature, false, string.Empty, Settings.Default.sign_page, Settings.Default.sign_expr_x, Settings.Default.sign_expr_y, Settings.Default.sign_width, Settings.Default.sign_height, Settings.Default.watermark_enable, Settings.Default.watermark_image, Settings.Default.watermark_opacity, Settings.Default.watermark_scale);
 
+                                // The upload's stream and checkout are kept here, so that a failed
+                                // upload closes the one and cancels the other.
+                                FileStream fileStreamAux = null;
+                                string checkedOutUuid = null;
                                 try
                                 {
                                     if (Program.mainForm.PDF)
                                     {
                                         string nodeUuid = Program.okmWebservice.repository.getNodeUuid(destPath);
                                         Program.okmWebservice.document.checkout(nodeUuid);
+                                        checkedOutUuid = nodeUuid;
                                         FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
                                         tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                         tempFileStream.Close();
 
-                                        FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
+                                        fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
                                         Program.okmWebservice.document.checkin(nodeUuid, fileStreamAux, "");
+                                        checkedOutUuid = null;
                                         Program.okmWebservice.property.setSigned(nodeUuid, true);
                                         Program.mainForm.setStatusFileTable(file.path, (int)Constants.docState.SIGNED_UPDATED);
                                         // file.sign is set only after a successful upload, so a
@@ -456,12 +491,14 @@ namespace com.quasato.logic
                                             if (result == DialogResult.Yes)
                                             {
                                                 Program.okmWebservice.document.checkout(nodeUuid);
+                                                checkedOutUuid = nodeUuid;
                                                 FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
                                                 tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                                 tempFileStream.Close();
 
-                                                FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
+                                                fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
                                                 Program.okmWebservice.document.checkin(nodeUuid, fileStreamAux, "");
+                                                checkedOutUuid = null;
                                                 Program.okmWebservice.property.setSigned(nodeUuid, true);
                                                 Program.mainForm.setStatusFileTable(file.path, (int)Constants.docState.SIGNED_UPDATED);
                                                 file.sign = true;
@@ -481,7 +518,7 @@ namespace com.quasato.logic
                                             tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                             tempFileStream.Close();
 
-                                            FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
+                                            fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
                                             Document doc = Program.okmWebservice.document.createDocument(folderUuid, PathUtils.getName(destPath), fileStreamAux);
                                             Program.okmWebservice.property.setSigned(doc.uuid, true);
                                             Program.mainForm.setStatusFileTable(file.path, (int)Constants.docState.SIGNED);
@@ -499,12 +536,20 @@ namespace com.quasato.logic
                                 {
                                     error = true;
                                     Logger.Instance.error("Error signing document from " + file + " to " + destPath, ex);
+                                    if (fileStreamAux != null)
+                                    {
+                                        fileStreamAux.Close();
+                                    }
+                                    if (checkedOutUuid != null)
+                                    {
+                                        Program.okmWebservice.document.cancelCheckout(checkedOutUuid);
+                                    }
                                     if (File.Exists(tempPath + "\\OKMTempFile"))
                                     {
                                         File.Delete(tempPath + "\\OKMTempFile");
                                     }
 
-                                    if (File.Exists(file.path))
+                                    if (File.Exists(file.path) && file.path.StartsWith(tempPath))
                                     {
                                         File.Delete(file.path);
                                     }
@@ -568,26 +613,40 @@ namespace com.quasato.logic
                                 MemoryStream m_DocumentOut = new MemoryStream();
                                 if (Settings.Default.sign_page == 2)
                                 {
+                                    Exception signError = null;
                                     Thread thread = new Thread(() => {
-                                        SignaturePreviewForm f = new SignaturePreviewForm(Program.dictionary);
-                                        f.show(file.path, Settings.Default.sign_width, Settings.Default.sign_height, (Settings.Default.watermark_enable ? Settings.Default.watermark_image : string.Empty));
-
-                                        float x = f.coordinateX;
-                                        float y = f.coordinateY;
-                                        int page = f.selectedPage;
-
-                                        if (f.DialogResult == DialogResult.OK)
+                                        try
                                         {
-                                            m_DocumentOut = SignPDF.signHashed(file.path, LogicalCertificateStore.getCertificateByNameAndSerialNumber(certificate), "QuasaTo Digital Signature Client", System.Globalization.CultureInfo.CurrentCulture.DisplayName, Settings.Default.show_signature, false, string.Empty, Settings.Default.sign_page, Settings.Default.sign_expr_x, Settings.Default.sign_expr_y, Settings.Default.sign_width, Settings.Default.sign_height, Settings.Default.watermark_enable, Settings.Default.watermark_image, Settings.Default.watermark_opacity, Settings.Default.watermark_scale, page, x, y);
+                                            SignaturePreviewForm f = new SignaturePreviewForm(Program.dictionary);
+                                            f.show(file.path, Settings.Default.sign_width, Settings.Default.sign_height, (Settings.Default.watermark_enable ? Settings.Default.watermark_image : string.Empty));
+
+                                            float x = f.coordinateX;
+                                            float y = f.coordinateY;
+                                            int page = f.selectedPage;
+
+                                            if (f.DialogResult == DialogResult.OK)
+                                            {
+                                                m_DocumentOut = SignPDF.signHashed(file.path, LogicalCertificateStore.getCertificateByNameAndSerialNumber(certificate), "QuasaTo Digital Signature Client", System.Globalization.CultureInfo.CurrentCulture.DisplayName, Settings.Default.show_signature, false, string.Empty, Settings.Default.sign_page, Settings.Default.sign_expr_x, Settings.Default.sign_expr_y, Settings.Default.sign_width, Settings.Default.sign_height, Settings.Default.watermark_enable, Settings.Default.watermark_image, Settings.Default.watermark_opacity, Settings.Default.watermark_scale, page, x, y);
+                                            }
+                                            else
+                                            {
+                                                notCanceled = false;
+                                            }
                                         }
-                                        else
+                                        catch (Exception ex)
                                         {
-                                            notCanceled = false;
+                                            signError = ex;
                                         }
                                     });
                                     thread.SetApartmentState(ApartmentState.STA);
                                     thread.Start();
                                     thread.Join();
+                                    // A failure on the preview's thread ends the run as one on the worker's
+                                    // thread does.
+                                    if (signError != null)
+                                    {
+                                        throw signError;
+                                    }
                                 }
                                 else
                                 {
@@ -597,18 +656,24 @@ namespace com.quasato.logic
 
                                 if (notCanceled)
                                 {
+                                    // The upload's stream and checkout are kept here, so that a failed
+                                    // upload closes the one and cancels the other.
+                                    FileStream fileStreamAux = null;
+                                    string checkedOutUuid = null;
                                     try
                                     {
                                         if (Program.mainForm.PDF)
                                         {
                                             string nodeUuid = Program.okmWebservice.repository.getNodeUuid(destPath);
                                             Program.okmWebservice.document.checkout(nodeUuid);
+                                            checkedOutUuid = nodeUuid;
                                             FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
                                             tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                             tempFileStream.Close();
 
-                                            FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
+                                            fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
                                             Program.okmWebservice.document.checkin(nodeUuid, fileStreamAux, "");
+                                            checkedOutUuid = null;
                                             Program.okmWebservice.property.setSigned(nodeUuid, true);
                                             Program.mainForm.setStatusFileTable(file.path, (int)Constants.docState.SIGNED_UPDATED);
                                             file.sign = true;
@@ -636,12 +701,14 @@ namespace com.quasato.logic
                                                 if (result == DialogResult.Yes)
                                                 {
                                                     Program.okmWebservice.document.checkout(nodeUuid);
+                                                    checkedOutUuid = nodeUuid;
                                                     FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
                                                     tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                                     tempFileStream.Close();
 
-                                                    FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
+                                                    fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
                                                     Program.okmWebservice.document.checkin(nodeUuid, fileStreamAux, "");
+                                                    checkedOutUuid = null;
                                                     Program.okmWebservice.property.setSigned(nodeUuid, true);
                                                     Program.mainForm.setStatusFileTable(file.path, (int)Constants.docState.SIGNED_UPDATED);
                                                     file.sign = true;
@@ -662,7 +729,7 @@ namespace com.quasato.logic
                                                 tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
                                                 tempFileStream.Close();
 
-                                                FileStream fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
+                                                fileStreamAux = new FileStream(tempPath + "\\OKMTempFile", FileMode.Open);
                                                 Document doc = Program.okmWebservice.document.createDocument(folderUuid, PathUtils.getName(destPath), fileStreamAux);
                                                 Program.okmWebservice.property.setSigned(doc.uuid, true);
                                                 Program.mainForm.setStatusFileTable(file.path, (int)Constants.docState.SIGNED);
@@ -680,12 +747,20 @@ namespace com.quasato.logic
                                     {
                                         error = true;
                                         Logger.Instance.error("Error signing document from " + file + " to " + destPath, ex);
+                                        if (fileStreamAux != null)
+                                        {
+                                            fileStreamAux.Close();
+                                        }
+                                        if (checkedOutUuid != null)
+                                        {
+                                            Program.okmWebservice.document.cancelCheckout(checkedOutUuid);
+                                        }
                                         if (File.Exists(tempPath + "\\OKMTempFile"))
                                         {
                                             File.Delete(tempPath + "\\OKMTempFile");
                                         }
 
-                                        if (File.Exists(file.path))
+                                        if (File.Exists(file.path) && file.path.StartsWith(tempPath))
                                         {
                                             File.Delete(file.path);
                                         }

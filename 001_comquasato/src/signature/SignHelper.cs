@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 
@@ -9,8 +10,8 @@ namespace com.quasato.signature
     static class SignHelper
     {
         /// <summary>
-        /// Signs the message (SignPDF.signDocument passes the document's SHA-1 hash) as CMS
-        /// SignedData, identifying the signer by issuer and serial number.
+        /// Signs the message (SignPDF.signDocument passes the document's signed ranges) as CMS
+        /// SignedData with a SHA-256 digest, identifying the signer by issuer and serial number.
         /// </summary>
         /// <param name="hash">The content to sign</param>
         /// <param name="certificate">The certificate, with its private key</param>
@@ -21,6 +22,7 @@ namespace com.quasato.signature
             ContentInfo content = new ContentInfo(hash);
             SignedCms signedCms = new SignedCms(content, detached);
             CmsSigner signer = new CmsSigner(SubjectIdentifierType.IssuerAndSerialNumber, certificate);
+            signer.DigestAlgorithm = new Oid("2.16.840.1.101.3.4.2.1");
             signedCms.ComputeSignature(signer, false);
             return signedCms.Encode();
         }

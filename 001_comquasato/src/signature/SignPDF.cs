@@ -47,7 +47,7 @@ namespace com.quasato.signature
             appearance.Acro6Layers = true;
 
             // Set PDF cryptographic attributes
-            PdfSignature signature = new PdfSignature(PdfName.ADOBE_PPKMS, PdfName.ADBE_PKCS7_SHA1);
+            PdfSignature signature = new PdfSignature(PdfName.ADOBE_PPKMS, PdfName.ADBE_PKCS7_DETACHED);
             signature.Date = new PdfDate(appearance.SignDate);
             signature.Name = CertificateInfo.GetSubjectFields(chain[0]).GetField("CN");
             if (appearance.Reason != null) signature.Reason = appearance.Reason;
@@ -60,19 +60,17 @@ namespace com.quasato.signature
             exc[PdfName.CONTENTS] = contentLength * 2 + 2;
             appearance.PreClose(exc);
             
-            // Generate hash
-            HashAlgorithm sha1 = (HashAlgorithm)new SHA1CryptoServiceProvider();
+            // Read the signed ranges
+            MemoryStream signedRanges = new MemoryStream();
             Stream sapps = appearance.GetRangeStream();
             int ich;
             byte[] buf = new byte[8192];
 
             while ((ich = sapps.Read(buf, 0, 8192)) > 0)
-                sha1.TransformBlock(buf, 0, ich, buf, 0);
+                signedRanges.Write(buf, 0, ich);
 
-            sha1.TransformFinalBlock(buf, 0, 0);
-
-            // Compute the signature
-            byte[] signatureContent = SignHelper.signMessage(sha1.Hash, Certificate, false);
+            // Compute the signature, detached and digested with SHA-256
+            byte[] signatureContent = SignHelper.signMessage(signedRanges.ToArray(), Certificate, true);
 
             // Add the digital signature to the PDF
             byte[] paddedsig = new byte[contentLength];
@@ -325,6 +323,8 @@ namespace com.quasato.signature
                     Logger.Instance.debug("SignPDF (signHashed): setImageOpacity= Completed");
 
                     iTextSharp.text.Image itextImage = iTextSharp.text.Image.GetInstance(copyImageToByteArray(newImage));
+                    image.Dispose();
+                    newImage.Dispose();
 
                     // This is the watermarck.                    
                     appearance.Image = itextImage;
@@ -355,7 +355,9 @@ namespace com.quasato.signature
 
                         break;
                     case 2:
-                        break;
+                        // No page is picked here, so the configured expressions place the
+                        // signature on the first page.
+                        goto case 0;
                 }
                 
                 PdfTemplate tp = appearance.GetLayer(0);
@@ -469,6 +471,8 @@ namespace com.quasato.signature
                     Logger.Instance.debug("SignPDF (signHashed): setImageOpacity= Completed");
 
                     iTextSharp.text.Image itextImage = iTextSharp.text.Image.GetInstance(copyImageToByteArray(newImage));
+                    image.Dispose();
+                    newImage.Dispose();
 
                     // This is the watermarck.                    
                     appearance.Image = itextImage;
@@ -548,6 +552,8 @@ namespace com.quasato.signature
             System.Drawing.Image newImage = setImageOpacity(image, opacity);
 
             itextImage = iTextSharp.text.Image.GetInstance(copyImageToByteArray(newImage));
+            image.Dispose();
+            newImage.Dispose();
             itextImage.ScaleToFit(rec);
             float deltaX1 = (rec.Width - itextImage.PlainWidth) / 2;
             float deltaY1 = (rec.Height - itextImage.PlainHeight) / 2;
@@ -678,7 +684,7 @@ namespace com.quasato.signature
             }
             catch (Exception)
             {
-                return null;
+                throw;
             }
         }
 

@@ -552,10 +552,11 @@ namespace com.quasato.gui.form
                 // unchanged.
                 destination = downloadFolder + "\\" + Path.GetFileNameWithoutExtension(downloadFolder + "\\" + downloadDocName) + Path.GetExtension(downloadFolder + "\\" + downloadDocName);
 
-                FileStream destinationFile = new FileStream(destination, FileMode.Create, FileAccess.ReadWrite);
-                stream.CopyTo(destinationFile);
-                destinationFile.Close();
-                stream.Close();
+                using (stream)
+                using (FileStream destinationFile = new FileStream(destination, FileMode.Create, FileAccess.ReadWrite))
+                {
+                    stream.CopyTo(destinationFile);
+                }
                 dictionary.Add(doc.path, destination);
             }
 
@@ -790,14 +791,14 @@ namespace com.quasato.gui.form
 
         /// <summary>
         /// Updates the row in place instead of replacing the last one, so it works for files
-        /// anywhere in the table. A row is found only when its first cell reads exactly "Adding "
-        /// followed by the file. Once a row holds other text it is not found again, and a file with
+        /// anywhere in the table. A row is found only when its first cell reads exactly the adding
+        /// text followed by the file. Once a row holds other text it is not found again, and a file with
         /// no such row leaves the table unchanged. Each update also resets the timestamp column to
         /// the current time.
         /// </summary>
         public void setStatusFileTable(string file, int status)
         {
-            string prefix = "Adding ";
+            string prefix = dictionary.getTranslation("table.file.adding") + " ";
             // The whole scan runs inside one posted delegate, so rows are read and written on the
             // UI thread.
             if (dataGridView.InvokeRequired)
@@ -912,6 +913,7 @@ namespace com.quasato.gui.form
                                 dataGridView.Rows[row.Index].Cells[0].Value = dictionary.getTranslation("table.file.error") + " " + file;
                                 dataGridView.Rows[row.Index].Cells[1].Value = DateTime.Now;
                                 dataGridView.Rows[row.Index].Cells[1].Style.BackColor = Color.Red;
+                                break;
                             }
                         }
                         break;
@@ -1050,10 +1052,11 @@ namespace com.quasato.gui.form
                             string destino = PathUtils.getParentPath(doc.path) + "/" + documentName;
                             Stream stream = Program.okmWebservice.document.getDocumentPdf(doc.uuid);
                             string tempDest = Path.GetTempPath() + "\\" + documentName;
-                            FileStream destinationFile = new FileStream(tempDest, FileMode.Create, FileAccess.ReadWrite);
-                            stream.CopyTo(destinationFile);
-                            stream.Close();
-                            destinationFile.Close();
+                            using (stream)
+                            using (FileStream destinationFile = new FileStream(tempDest, FileMode.Create, FileAccess.ReadWrite))
+                            {
+                                stream.CopyTo(destinationFile);
+                            }
                             if (Program.okmWebservice.repository.hasNode(destino))
                             {
                                 DialogResult result = MessageBox.Show( string.Format( Program.dictionary.getTranslation( "message.change.existing.document" ), destino ), Program.dictionary.getTranslation( "message.warning.title" ), MessageBoxButtons.YesNo, MessageBoxIcon.Question );
@@ -1062,9 +1065,10 @@ namespace com.quasato.gui.form
                                     string docUui = Program.okmWebservice.repository.getNodeUuid(destino);
                                     doc = Program.okmWebservice.document.getDocumentProperties(docUui);
                                     Program.okmWebservice.document.checkout(docUui);
-                                    FileStream fileStream = new FileStream(tempDest, FileMode.Open, FileAccess.Read);
-                                    Program.okmWebservice.document.checkin(docUui, fileStream, "");
-                                    fileStream.Dispose();
+                                    using (FileStream fileStream = new FileStream(tempDest, FileMode.Open, FileAccess.Read))
+                                    {
+                                        Program.okmWebservice.document.checkin(docUui, fileStream, "");
+                                    }
                                 }
                                 else
                                 {
@@ -1074,9 +1078,10 @@ namespace com.quasato.gui.form
                             }
                             else
                             {
-                                FileStream fileStream = new FileStream(tempDest, FileMode.Open, FileAccess.Read);
-                                doc = Program.okmWebservice.document.createDocument(parentUuid, documentName, fileStream);
-                                fileStream.Dispose();
+                                using (FileStream fileStream = new FileStream(tempDest, FileMode.Open, FileAccess.Read))
+                                {
+                                    doc = Program.okmWebservice.document.createDocument(parentUuid, documentName, fileStream);
+                                }
                             }
                             
                         }

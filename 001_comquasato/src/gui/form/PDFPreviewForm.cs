@@ -183,7 +183,11 @@ namespace com.quasato.gui.form
                 }
                 catch (Exception ex)
                 {
+                    // The user is told, and the form stays open on the document.
+                    Logger.Instance.enableMessageBox(true);
                     Logger.Instance.error(ex.Message,ex);
+                    Logger.Instance.enableMessageBox(false);
+                    return;
                 }
             }
             else
@@ -272,7 +276,10 @@ namespace com.quasato.gui.form
                 }
                 catch (Exception ex)
                 {
+                    Logger.Instance.enableMessageBox(true);
                     Logger.Instance.error(ex.Message, ex);
+                    Logger.Instance.enableMessageBox(false);
+                    return;
                 }
             }
 
@@ -320,6 +327,11 @@ namespace com.quasato.gui.form
 
         private void PDFPreviewForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+                // Only a close by the user asks; an application exit or a shutdown goes on.
+                if (e.CloseReason != CloseReason.UserClosing)
+                {
+                    return;
+                }
                 if (MessageBox.Show(dictionary.getTranslation("form.pdf.preview.message.closing"), "", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
                 {
                     Logger.Instance.info("MainForm (PDFPreviewForm_FormClosing): " +dictionary.getTranslation("message.exit.app"));

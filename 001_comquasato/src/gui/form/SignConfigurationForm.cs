@@ -137,11 +137,13 @@ namespace com.quasato.gui.form {
 		/// </summary>
 		private void loadSignImage() {
 			// An empty path clears the thumbnail instead of trying to load a file.
+			Image previous = pictureBoxWatermark.BackgroundImage;
 			if (textBoxWatermarkPath.Text != string.Empty) {
 				pictureBoxWatermark.BackgroundImage = Image.FromFile(textBoxWatermarkPath.Text);
 			} else {
 				pictureBoxWatermark.BackgroundImage = null;
 			}
+			if (previous != null) previous.Dispose();
 		}
 
 		private void SignConfiguration_Load(object sender, System.EventArgs e) {
@@ -233,11 +235,14 @@ namespace com.quasato.gui.form {
 			// that range.
 			numericUpDownOpacity.Value = (decimal)Properties.Settings.Default.watermark_opacity;
 			numericUpDownScale.Value = (decimal)Properties.Settings.Default.watermark_scale;
-			if (Properties.Settings.Default.watermark_image != string.Empty) {
+			Image previous = pictureBoxWatermark.BackgroundImage;
+			// A saved image that was moved or deleted since shows no thumbnail.
+			if (Properties.Settings.Default.watermark_image != string.Empty && File.Exists(Properties.Settings.Default.watermark_image)) {
 				pictureBoxWatermark.BackgroundImage = Image.FromFile(Properties.Settings.Default.watermark_image);
 			} else {
 				pictureBoxWatermark.BackgroundImage = null;
 			}
+			if (previous != null) previous.Dispose();
 		}
 
 		private void checkBoxShowSign_CheckedChanged(object sender, EventArgs e) {
