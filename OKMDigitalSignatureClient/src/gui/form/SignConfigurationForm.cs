@@ -445,7 +445,8 @@ namespace com.quasato.gui.form {
 						String fileResut = Path.GetTempFileName();
 						// GetTempFileName returns a ".tmp" path, e.g. "tmp1A2B.tmp" becomes
 						// "tmp1A2B.pdf". The ".pdf" extension lets Process.Start open the result
-						// in the PDF viewer.
+						// in the PDF viewer; the empty ".tmp" file is deleted.
+						File.Delete(fileResut);
 						fileResut = fileResut.Replace(Path.GetExtension(fileResut), ".pdf");
 						FileStream outStr = System.IO.File.Create(fileResut);
 						outStr.Write(datosFirmados.ToArray(), 0, datosFirmados.ToArray().Length);
@@ -454,6 +455,8 @@ namespace com.quasato.gui.form {
 							System.Diagnostics.Process.Start(fileResut);
 						}
 					}
+					// The sample is signed by now, or not signed at all, and not needed any more.
+					File.Delete(fileTest);
 				}
 			} else {
 				System.Windows.Forms.MessageBox.Show(dictionary.getTranslation("form.signature.configuration.message.requirement.adobe"));
