@@ -30,11 +30,4 @@ namespace com.quasato.sdk4csharp.util
             return last < 0 ? string.Empty : path.Substring(0, last);
         }
     }
-
-    public class BeanHelper
-    {
-        public BeanHelper()
-        {
-        }
-    }
 }

@@ -140,11 +140,6 @@ namespace com.quasato.logic
                     BackgroundWorker worker = sender as BackgroundWorker;
                     List<String> filePaths = Program.mainForm.getFilePaths();
 
-                    ConfigXML configXML = new ConfigXML(Program.myDocumentskey, Program.REGISTRY_KEY_PERSONAL, Program.OKM_VERSION);
-                    string host = configXML.getHost();
-                    string user = configXML.getUser();
-                    string password = configXML.getPassword();
-
                     bool notCanceled = true;
 
                     string tempPath = Path.Combine((string)Program.myDocumentskey.GetValue(Program.REGISTRY_KEY_PERSONAL),
@@ -321,7 +316,6 @@ namespace com.quasato.logic
                                         }
                                         else
                                         {
-                                            BeanHelper beanHelper = new BeanHelper();
                                             // New documents are created in the folder dstPath
                                             // rather than at destPath, and are named from the last
                                             // segment of destPath.
@@ -397,10 +391,6 @@ namespace com.quasato.logic
                         BackgroundWorker worker = sender as BackgroundWorker;
                         List<DSFile> filePaths = Program.mainForm.fileQuequ;
 
-                        ConfigXML configXML = new ConfigXML(Program.myDocumentskey, Program.REGISTRY_KEY_PERSONAL, Program.OKM_VERSION);
-                        string host = configXML.getHost();
-                        string user = configXML.getUser();
-                        string password = configXML.getPassword();
                         string tempPath = Path.Combine((string)Program.myDocumentskey.GetValue(Program.REGISTRY_KEY_PERSONAL),
                             Program.DEFAULT_FOLDER_NAME);
 
@@ -512,7 +502,6 @@ namespace com.quasato.logic
                                         }
                                         else
                                         {
-                                            BeanHelper beanHelper = new BeanHelper();
                                             string folderUuid = Program.okmWebservice.repository.getNodeUuid(dstPath);
                                             FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
                                             tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);
@@ -570,17 +559,11 @@ namespace com.quasato.logic
                         BackgroundWorker worker = sender as BackgroundWorker;
                         List<DSFile> filePaths = Program.mainForm.fileQuequ;
 
-                        ConfigXML configXML = new ConfigXML(Program.myDocumentskey, Program.REGISTRY_KEY_PERSONAL, Program.OKM_VERSION);
-                        string host = configXML.getHost();
-                        string user = configXML.getUser();
-                        string password = configXML.getPassword();
-
                         bool notCanceled = true;
 
                         string tempPath = Path.Combine((string)Program.myDocumentskey.GetValue(Program.REGISTRY_KEY_PERSONAL),
                             Program.DEFAULT_FOLDER_NAME);
                         int numFiles = filePaths.Count;
-                        int docCount = 1;
                         // An empty queue makes this branch do nothing, and no progress is
                         // reported.
                         if (numFiles > 0)
@@ -723,7 +706,6 @@ namespace com.quasato.logic
                                             }
                                             else
                                             {
-                                                BeanHelper beanHelper = new BeanHelper();
                                                 string folderUuid = Program.okmWebservice.repository.getNodeUuid(dstPath);
                                                 FileStream tempFileStream = File.Create(tempPath + "\\OKMTempFile");
                                                 tempFileStream.Write(m_DocumentOut.ToArray(), 0, m_DocumentOut.ToArray().Length);

@@ -545,12 +545,11 @@ namespace com.quasato.gui.form
                 Stream stream = Program.okmWebservice.document.getContent(doc.uuid);
                 string downloadFolder = Path.Combine((string)Program.myDocumentskey.GetValue(Program.REGISTRY_KEY_PERSONAL), Program.DEFAULT_FOLDER_NAME);
                 string downloadDocName = PathUtils.getDocumentName(doc.path);
-                string destination = string.Empty;
                 
                 // For a document named report.pdf this yields the download folder plus
                 // \report.pdf. Splitting off the extension and adding it back leaves the name
                 // unchanged.
-                destination = downloadFolder + "\\" + Path.GetFileNameWithoutExtension(downloadFolder + "\\" + downloadDocName) + Path.GetExtension(downloadFolder + "\\" + downloadDocName);
+                string destination = downloadFolder + "\\" + Path.GetFileNameWithoutExtension(downloadFolder + "\\" + downloadDocName) + Path.GetExtension(downloadFolder + "\\" + downloadDocName);
 
                 using (stream)
                 using (FileStream destinationFile = new FileStream(destination, FileMode.Create, FileAccess.ReadWrite))
@@ -721,8 +720,7 @@ namespace com.quasato.gui.form
         /// </summary>
         public void selectButtonAccepted(List<com.quasato.sdk4csharp.bean.Document> documents)
         {
-            Dictionary<string, string> dictionary = new Dictionary<string, string>();
-            dictionary = download(documents);
+            Dictionary<string, string> dictionary = download(documents);
             if(!OKMDigitalSignatureClient.Properties.Settings.Default.show_preview)
             {
                 foreach (KeyValuePair<string, string> file in dictionary)
@@ -1095,8 +1093,7 @@ namespace com.quasato.gui.form
                     List<Document> documents = new List<Document>() { doc };
                     if (documents.Count > 0)
                     {
-                        Dictionary<string, string> dictionary = new Dictionary<string, string>();
-                        dictionary = download(documents);
+                        Dictionary<string, string> dictionary = download(documents);
                         if (!OKMDigitalSignatureClient.Properties.Settings.Default.show_preview)
                         {
                             foreach (KeyValuePair<string, string> file in dictionary)
